@@ -13,7 +13,7 @@ namespace PerfectCamUtilityUpgrader
         [STAThread]
         static void Main()
         {
-            if (Application.StartupPath + "\\" != Path.GetTempPath())
+            if (Application.StartupPath + Path.DirectorySeparatorChar != Path.GetTempPath())
             {
                 File.Copy(Application.StartupPath + "\\" + AppDomain.CurrentDomain.FriendlyName, Path.GetTempPath() + AppDomain.CurrentDomain.FriendlyName, true);
 
