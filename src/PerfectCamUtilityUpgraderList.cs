@@ -27,6 +27,8 @@ namespace PerfectCamUtilityUpgrader
 
         public void Add(PerfectCamUtilityUpgrader download)
         {
+            download.TopLevel = false;
+            download.Visible = true;
             Controls.Add(download);
         }
 
