@@ -64,6 +64,12 @@ namespace PerfectCamUtilityUpgrader
 
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Cancelled || e.Error != null)
+            {
+                MessageBox.Show("The download of " + filename + " failed.");
+                return;
+            }
+
             Thread t = new Thread(new ThreadStart(this.DownloadFinished));
             t.Start();
         }
@@ -151,7 +157,7 @@ namespace PerfectCamUtilityUpgrader
                     exeProcess.WaitForExit();
                 }
 
-                this.BackColor = Color.LightGreen;
+                this.Invoke(new Action(() => this.BackColor = Color.LightGreen));
 
                 MessageBox.Show("Upgrade finished!");
 

@@ -51,10 +51,16 @@ namespace PerfectCamUtilityUpgrader.Tests
             Assert.Equal(2, boxes.Closed);
         }
 
-        [Fact]
-        public void MissingInstallFolderDownloadsNothing()
+        [Theory]
+        [InlineData(false, "")]
+        [InlineData(true, ".missing")]
+        public void MissingInstallFolderOrFailedDownloadChangesNothing(bool installed, string missing)
         {
-            using (new PerfectCamUtilityUpgrader(new Uri(Setup), Path.GetTempPath()))
+            if (installed)
+            {
+                Process.Start(new ProcessStartInfo("mono", "\"" + Setup + "\"") { UseShellExecute = false }).WaitForExit();
+            }
+            using (new PerfectCamUtilityUpgrader(new Uri(Setup + missing), Path.GetTempPath()))
             {
                 for (DateTime end = DateTime.Now.AddSeconds(2); DateTime.Now < end; Thread.Sleep(50))
                 {
@@ -63,6 +69,7 @@ namespace PerfectCamUtilityUpgrader.Tests
             }
 
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "PerfectCamSetup.exe")));
+            Assert.Equal(installed, File.Exists(Path.Combine(install, "unins000.exe")));
             Assert.Equal(2, boxes.Closed);
         }
     }
